@@ -1,0 +1,656 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml;
+using System.Reflection;
+using System.Web.Caching;
+using System.Text;
+using System.Security.AccessControl;
+using CvDotNetCoreStub;
+using CvDotNetCoreStub.CvStubs.Pelvevel;
+
+namespace System
+{
+    /// <summary>
+    /// Extension methods for framework calls that are absent on this runtime, so older call sites
+    /// compile unchanged.
+    /// </summary>
+    public static class DateTimeExtension
+    {
+        public static string ToShortDateString(this DateTime dateTime)
+        {
+            return dateTime.ToString("d");
+        }
+    }
+
+    public static class StringExtension
+    {
+        /// <summary>
+        /// The culture argument is ignored; the result uses the current culture's casing rules.
+        /// </summary>
+        public static string ToUpper(this String str, CultureInfo culture)
+        {
+            return str.ToUpper();
+        }
+    }
+
+    public static class TypeExtension
+    {
+        public static bool IsEnum(this Type type)
+        {
+            return type.GetTypeInfo().IsEnum;
+        }
+
+        public static bool IsPrimitive(this Type type)
+        {
+            return type.GetTypeInfo().IsPrimitive;
+        }
+
+        /// <summary>
+        /// Always returns null, so callers must handle a missing assembly.
+        /// </summary>
+        public static Assembly GetAssembly(this Type type)
+        {
+            return null;
+        }
+    }
+
+   
+
+
+}
+
+namespace System.Xml
+{
+    /// <summary>
+    /// Concrete XmlNodeList built by the path lookup below; it holds a snapshot and does not track
+    /// later document changes.
+    /// </summary>
+    public class NewXmlNodeList : XmlNodeList
+    {
+        private List<XmlNode> internalNodeList;
+
+        public NewXmlNodeList()
+        {
+            internalNodeList = new List<XmlNode>();
+        }
+
+        /// <summary>
+        /// Throws ArgumentOutOfRangeException for an index outside 0..Count-1, unlike the framework
+        /// list, which returns null there.
+        /// </summary>
+        public override XmlNode Item(int index)
+        {
+            return this.internalNodeList[index];
+        }
+
+        public override System.Collections.IEnumerator GetEnumerator()
+        {
+            return this.internalNodeList.GetEnumerator();
+        }
+
+        public override int Count
+        {
+            get { return this.internalNodeList.Count; }
+        }
+
+        internal void Add(XmlNode xNode)
+        {
+            this.internalNodeList.Add(xNode);
+        }
+    }
+
+
+    public static class XmlNodeExtension
+    {
+        /// <summary>
+        /// Every segment but the last picks a single first match; only the last segment may return
+        /// several nodes. For "a/b/c", one a and its first b are found, then all c children of that
+        /// b come back.
+        /// </summary>
+        public static XmlNodeList SelectNodes(this XmlDocument xDoc, string xPath)
+        {
+            NewXmlNodeList freshList = new NewXmlNodeList();
+
+            XmlNode node = null;
+            // A leading '/' yields an empty first token, whose node name matches no element, so
+            // absolute paths find nothing here.
+            List<XPathNode> xPathList = ParseXPath(xPath);
+            if (xPathList.Count == 1) // This is the case where we just have to fetch all nodes from the root.
+            {
+                freshList = GetAllNodes(xDoc, xPathList[0]);
+            }
+            else // This is the case where we have to first navigate to a single node and then 
+                 // fetch all the nodes from there.
+            {
+                // On a document the first segment is searched at any depth by tag name, not only
+                // at the root.
+                node = GetSingleNode(xDoc, xPathList[0]);
+                for (var index = 1; index < xPathList.Count - 1; index++)
+                {
+                    node = GetSingleNode(node, xPathList[index]);
+                    if (node == null) break;
+                }
+
+                // A broken chain leaves the list empty rather than null.
+                if (node != null)
+                {
+                    freshList = GetAllNodes(node, xPathList[xPathList.Count - 1]);
+                }
+            }
+
+            return freshList;
+        }
+
+        public static XmlNodeList SelectNodes(this XmlNode xNode, string xPath)
+        {
+            NewXmlNodeList freshList = new NewXmlNodeList();
+
+            XmlNode node = null;
+            List<XPathNode> xPathList = ParseXPath(xPath);
+
+            if (xPathList.Count == 1) // nothing to navigate. Only need to ge the node
+            {
+                freshList = GetAllNodes(xNode, xPathList[0]);
+            }
+            else
+            {
+                node = GetSingleNode(xNode, xPathList[0]);
+                for (var index = 1; index < xPathList.Count - 1; index++)
+                {
+                    node = GetSingleNode(node, xPathList[index]);
+                    if (node == null) break;
+                }
+
+                if (node != null)
+                {
+                    freshList = GetAllNodes(node, xPathList[xPathList.Count - 1]);
+                }                
+            }
+
+            return freshList;
+        }
+
+        public static XmlNode SelectSingleNode(this XmlDocument xDoc, string xPath)
+        {
+            XmlNode node = null;
+            List<XPathNode> xPathList = ParseXPath(xPath);
+
+            node = GetSingleNode(xDoc, xPathList[0]);
+            for (var index = 1; index < xPathList.Count; index++)
+            {
+                node = GetSingleNode(node, xPathList[index]);
+                if (node == null) break;
+            }
+
+            return node;
+        }
+
+        /// <summary>
+        /// On a node every segment, including the first, matches only direct children, starting
+        /// from xNode itself.
+        /// </summary>
+        public static XmlNode SelectSingleNode(this XmlNode xNode, string xPath)
+        {
+            XmlNode node = xNode;
+            List<XPathNode> xPathList = ParseXPath(xPath);
+            foreach (var xPathNode in xPathList)
+            {
+                node = GetSingleNode(node, xPathNode);
+                if (node == null) break;
+            }
+
+            return node;
+        }
+
+
+        /// <summary>
+        /// Searches descendants at any depth in document order and takes the first whose attribute
+        /// filter matches.
+        /// </summary>
+        private static XmlNode GetSingleNode(XmlDocument xDoc, XPathNode xPathNode)
+        {
+            XmlNode node = null;
+            XmlNodeList xNodeList = xDoc.GetElementsByTagName(xPathNode.NodeName); // Node Name
+
+            if (xPathNode.AttrName != null)
+            {
+                foreach (XmlNode nd in xNodeList)
+                {
+                    if (MatchNode(nd, xPathNode))
+                    {
+                        if (xPathNode.FetchAttribute)
+                        {
+                            // Null if the matched element lacks that attribute, although MatchNode
+                            // already requires it to be present.
+                            node = nd.Attributes[xPathNode.AttrName];
+                            break;
+                        }
+
+                        node = nd;
+                        break;
+                    }
+                }
+
+            }
+            else if (xNodeList.Count > 0)
+            {
+                node = xNodeList[0]; // If no Attribute Searching is needed, Return the first node found
+            }
+            return node;
+        }
+
+        /// <summary>
+        /// Walks only the direct children of xNode, so deeper descendants are never reached.
+        /// </summary>
+        private static XmlNode GetSingleNode(XmlNode xNode, XPathNode xPathNode)
+        {
+            XmlNode node = null;
+            XmlNode firstChildNode = xNode.FirstChild;
+
+
+            while (firstChildNode != null)
+            {
+                if (MatchNode(firstChildNode, xPathNode))
+                {
+
+                    if (xPathNode.FetchAttribute)
+                    {
+                        node = firstChildNode.Attributes[xPathNode.AttrName];
+                        break;
+                    }
+
+                    node = firstChildNode;
+                    break;
+
+                }
+
+                firstChildNode = firstChildNode.NextSibling;
+
+            }
+
+            return node;
+        }
+
+
+        /// <summary>
+        /// Returns matches at any depth in document order; empty when nothing matches.
+        /// </summary>
+        private static NewXmlNodeList GetAllNodes(XmlDocument xDoc, XPathNode xPathNode)
+        {
+            XmlNodeList xNodeList = xDoc.GetElementsByTagName(xPathNode.NodeName); // Node Name
+            NewXmlNodeList freshList = new NewXmlNodeList();
+
+            foreach (XmlNode nd in xNodeList)
+            {
+                if (MatchNode(nd, xPathNode))
+                {
+                    freshList.Add(nd);
+                }
+            }
+
+            return freshList;
+        }
+
+
+        private static NewXmlNodeList GetAllNodes(XmlNode xNode, XPathNode xPathNode)
+        {
+            NewXmlNodeList foundNodes = new NewXmlNodeList();
+            XmlNode firstChildNode = xNode.FirstChild;
+            while (firstChildNode != null)
+            {
+                if (MatchNode(firstChildNode, xPathNode))
+                {
+                    foundNodes.Add(firstChildNode);
+                }
+                firstChildNode = firstChildNode.NextSibling;
+            }
+
+            return foundNodes;
+        }
+
+        /// <summary>
+        /// With an attribute name set, only the attribute is checked, not the element name, so a
+        /// child of any name carrying the attribute matches.
+        /// </summary>
+        private static bool MatchNode(XmlNode node1, XPathNode xPathNode)
+        {
+            bool matched = false;
+
+            // Plain segments compare Name, which includes any namespace prefix.
+            if (xPathNode.AttrName == null)
+            {
+                if (node1.Name == xPathNode.NodeName)
+                    matched = true;
+            }
+
+            // else Check if the Node name, Attribute Name and Attribute Value match or not.
+            else if (node1.Attributes != null && node1.Attributes[xPathNode.AttrName] != null)
+            {
+                if (node1.Attributes[xPathNode.AttrName].Value != null)
+                {
+                    // if we don't have Attribute Value to match but just the attribute name, we return the node itself
+                    if (xPathNode.AttrValue != null)
+                    {
+                        if (node1.Attributes[xPathNode.AttrName].Value == xPathNode.AttrValue)
+                            matched = true;
+                    }
+                    else
+                        matched = true;
+                }
+            }
+
+            return matched;
+        }
+
+        private static List<XPathNode> ParseXPath(string xPath)
+        {
+            List<XPathNode> nodes = new List<XPathNode>();
+
+            // A path without '/' gives one token, so SelectNodes then takes the single-segment
+            // branch.
+            string[] tokens = xPath.Split('/');
+
+            XPathNode node = null;
+            // Loop thru the tokens and convert them into XPathNode objects
+            foreach (var t in tokens)
+            {
+                var nodeName = t;
+                string attrName = null;
+                string attrValue = null;
+                bool addToNodeList = true;
+
+                // Only the first bracket is read, so "item[@id='3']" gives name item, attr id,
+                // value 3; a value containing '=' or ']' is cut, and a bracket without '=' throws
+                // IndexOutOfRangeException.
+                if (t.Contains("["))
+                {
+                    // Node with Atrribute Value
+                    var tks = t.Split(new char[] { '[' }, StringSplitOptions.RemoveEmptyEntries);
+                    var attrTuple = tks[1].Trim(new char[] { '[', ']' });
+                    nodeName = tks[0];
+
+                    var at = attrTuple.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
+                    attrName = at[0].TrimStart(new char[] { '@' });
+                    attrValue = at[1].Trim(new char[] { '\'' });
+                }
+                else if (t.StartsWith("@"))
+                {
+                    // Node with attribute
+                    var currNode = nodes[nodes.Count - 1];
+                    // Replacing AttrName also means the previous segment is now matched by that
+                    // attribute instead of by its name.
+                    currNode.AttrName = t.TrimStart(new char[] { '@' });
+                    currNode.FetchAttribute = true;
+                    addToNodeList = false;
+                }
+
+                if (addToNodeList)
+                {
+                    node = new XPathNode(nodeName, attrName, attrValue);
+                    nodes.Add(node);
+                }
+
+            }
+
+            return nodes;
+        }
+
+        private class XPathNode
+        {
+            public string NodeName { get; private set; }
+
+            public string AttrName { get; set; }
+
+            public string AttrValue { get; set; }
+
+            public bool FetchAttribute { get; set; }
+
+            public XPathNode(string name, string attrName, string attrVal, bool fetchAttr = false)
+            {
+                NodeName = name;
+                AttrName = attrName;
+                AttrValue = attrVal;
+                FetchAttribute = fetchAttr;
+            }
+        }
+    }
+ }
+
+namespace System.Threading
+{
+    public static class EventWaitHandleExtension
+    {
+        /// <summary>
+        /// Null-tolerant so that callers may close a handle that was never created.
+        /// </summary>
+        public static void Close(this EventWaitHandle handle)
+        {
+            if(handle!=null)
+                handle.Dispose();
+        }
+    }
+
+    public static class ThreadExtension
+    {
+        public static void SetCurrentCulture(this Thread thread, CultureInfo info)
+        {
+        }
+        /// <summary>
+        /// Always throws; the message text does not name this method.
+        /// </summary>
+        public static CultureInfo GetCurrentCulture(this Thread thread)
+        {
+            throw new NotImplementedException("SelectNodes");
+        }
+    }
+
+
+}
+
+namespace System.Net
+{
+    public static class HttpWebRequestExtension
+    {
+        /// <summary>
+        /// Together with Galaxy and the focus value, these form the settings path
+        /// "Galaxy/&lt;focus&gt;/IndexGateway".
+        /// </summary>
+        private const string IndexGateway = "/IndexGateway";
+        private const string Galaxy = "Galaxy";
+        private const string QueryTimeoutInMs = "QueryTimeoutInMs";
+        /// <summary>
+        /// Shared by all requests and loaded once; zero or less means not yet loaded.
+        /// </summary>
+        private static int timeoutMs;
+
+        public static void SetContentLength(this HttpWebRequest req, int length)
+        {
+        }
+
+        public static void SetTimeOut(this HttpWebRequest req, int timeout)
+        {
+            req.Timeout = timeout;
+        }
+
+
+        /// <summary>
+        /// Blocks the calling thread until the async call finishes; failures surface wrapped in
+        /// AggregateException.
+        /// </summary>
+        public static Stream GetRequestStream(this HttpWebRequest req)
+        {
+            Task<Stream> result = req.GetRequestStreamAsync();
+            result.Wait();
+            return result.Result;
+        }
+
+        public static WebResponse GetResponse(this HttpWebRequest req)
+        {
+            if (timeoutMs <= 0)
+            {
+                // Default of 600000 ms (10 minutes), kept when the key or value is missing.
+                timeoutMs = 600000;
+                string focus = CvFocus.getFocus();
+                string registryPath = $"{Galaxy}/{focus}"+IndexGateway;
+                using (CvRegistryKey subKey = CvRegistry.OpenKey(registryPath))
+                {
+                    if (subKey != null)
+                    {
+                        string val = subKey.GetValue(QueryTimeoutInMs, null);
+                        if (!string.IsNullOrWhiteSpace(val))
+                        {
+                            // On a parse failure TryParse sets timeoutMs to 0, so the next call
+                            // reads the settings again and the wait is zero.
+                            int.TryParse(val, out timeoutMs);
+                        }
+                    }
+                }
+            }
+            CancellationTokenSource cts = new CancellationTokenSource();
+            cts.CancelAfter(TimeSpan.FromMilliseconds(timeoutMs));
+            Task<WebResponse> result = req.GetResponseAsync();
+            // Once the timeout expires the wait throws OperationCanceledException, while the
+            // request itself continues in the background.
+            result.Wait(cts.Token);
+
+            // Error responses come back as an AggregateException that wraps the WebException.
+            return result.Result; ;
+        }
+    }
+
+    public static class HttpWebResponseExtension
+    {
+        public static void Close(this HttpWebResponse response)
+        {
+            response.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// Only the members used elsewhere are present; most of them throw NotImplementedException when
+    /// called.
+    /// </summary>
+    public class WebClient: IDisposable
+    {
+        public System.Text.Encoding Encoding
+        {
+            get;set;
+        }
+        public WebHeaderCollection Headers
+        {
+            get;set;
+        }
+
+        public void Dispose()
+        {
+            throw new NotImplementedException();
+        }
+
+        public string DownloadString(string address)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Virtual so that a subclass can customise the request it creates.
+        /// </summary>
+        protected virtual WebRequest GetWebRequest(Uri address)
+        {
+            return WebRequest.Create(address);
+        }
+
+        public byte[] UploadValues(string address, string method, Collections.Specialized.NameValueCollection data)
+        {
+            throw new NotImplementedException();
+        }
+
+        public byte[] UploadData(string address, string method, byte[] data)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    public static class WebHeaderCollectionExtension
+    {
+        public static void Add(this WebHeaderCollection header, Collections.Specialized.NameValueCollection c)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+
+
+    public static class WebRequestExtension
+    {
+        public static void SetTimeOut(this WebRequest req, int timeout)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+}
+
+namespace System.IO
+{
+    public static class StreamExtension
+    {
+        public static void Close(this Stream stream)
+        {
+            stream.Dispose();
+        }
+    }
+
+    public static class StreamReaderExtension
+    {
+        public static void Close(this StreamReader sw)
+        {
+            if (sw != null)
+            {
+                sw.Dispose();
+            }
+        }
+    }
+
+    public static class StreamWriterExtension
+    {
+        public static void Close(this StreamWriter sw)
+        {
+            if (sw != null)
+            {
+                sw.Dispose();
+            }
+        }
+    }
+
+}
+
+namespace System.ComponentModel
+{
+    public static class TypeConverterExtension
+    {
+        public static bool IsValid(this TypeConverter converter, object value)
+        {
+            return true;
+        }
+    }
+
+}
+
+namespace Microsoft.Win32
+{
+    public static class RegistryKeyExtension
+    {
+        public static void Close(this RegistryKey regKey)
+        {
+            regKey.Dispose();
+        }
+    }
+}
