@@ -1,0 +1,122 @@
+extern alias CvStub;
+
+using System;
+using System.Globalization;
+using System.IO;
+using System.Threading;
+using System.Web.Caching;
+using CvDotNetCoreStub;
+using Xunit;
+
+public class FrameworkStubTests
+{
+    [Fact]
+    public void PlatformAndEnvironment()
+    {
+        Assert.Equal(CvOSPlatform.OSType.Linux, CvOSPlatform.OS);
+        Assert.False(string.IsNullOrWhiteSpace(CvEnvironment.GetOSVersionString()));
+        string[] names = { "USERDOMAIN", "USERNAME", "USER" };
+        string[] saved = Array.ConvertAll(names, Environment.GetEnvironmentVariable);
+        try
+        {
+            Environment.SetEnvironmentVariable("USERDOMAIN", "dom");
+            Environment.SetEnvironmentVariable("USERNAME", "usr");
+            Assert.Equal("dom\\usr", CvEnvironment.GetCurrentUserDomainAndUserName());
+            Environment.SetEnvironmentVariable("USERDOMAIN", null);
+            Environment.SetEnvironmentVariable("USERNAME", null);
+            Environment.SetEnvironmentVariable("USER", "linuxuser");
+            Assert.Equal(Environment.MachineName + "\\linuxuser", CvEnvironment.GetCurrentUserDomainAndUserName());
+        }
+        finally
+        {
+            for (int i = 0; i < names.Length; i++)
+                Environment.SetEnvironmentVariable(names[i], saved[i]);
+        }
+    }
+
+    [Fact]
+    public void TextCultureAndTime()
+    {
+        Assert.True(CvStringComparer.InvariantCultureIgnoreCase.Equals("abc", "ABC"));
+        Assert.True(string.Equals("abc", "ABC", CvStringComparison.InvariantCultureIgnoreCase));
+        Assert.Equal("fr-FR", CvCultureInfo.Create("fr-FR", false).Name);
+        CultureInfo saved = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            Assert.Equal("3/1/2024", DateTimeExtension.ToShortDateString(new DateTime(2024, 3, 1)));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = saved;
+        }
+        TimeZoneInfo plusNine = TimeZoneInfo.CreateCustomTimeZone("plus9", TimeSpan.FromHours(9), "plus9", "plus9");
+        Assert.Equal(new DateTime(2024, 1, 1, 9, 0, 0),
+            CvTimeZoneInfo.ConvertTimeFromUtc(new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc), plusNine));
+    }
+
+    [Fact]
+    public void StreamWriterOverwritesOrAppendsAndTheCloseExtensionsClose()
+    {
+        string file = Path.GetTempFileName();
+        try
+        {
+            StreamWriter writer = CvStreamWriter.Create(file, false);
+            writer.Write("old");
+            StreamWriterExtension.Close(writer);
+            Assert.Throws<ObjectDisposedException>(() => writer.Flush());
+            writer = CvStreamWriter.Create(file, false);
+            writer.Write("one");
+            StreamWriterExtension.Close(writer);
+            writer = CvStreamWriter.Create(file, true);
+            writer.Write("two");
+            StreamWriterExtension.Close(writer);
+            StreamReader reader = CvStreamReader.Create(file);
+            Assert.Equal("onetwo", reader.ReadToEnd());
+            StreamReaderExtension.Close(reader);
+            Assert.Throws<ObjectDisposedException>(() => reader.Read());
+            Stream stream = File.OpenRead(file);
+            StreamExtension.Close(stream);
+            Assert.False(stream.CanRead);
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+    }
+
+    [Fact]
+    public void UnnamedEventHandleAndNamedMutex()
+    {
+        EventWaitHandle handle = CvEventWaitHandle.Create(false, EventResetMode.ManualReset, null, out bool created, null);
+        Assert.True(created);
+        Assert.False(handle.WaitOne(0));
+        handle.Set();
+        Assert.True(handle.WaitOne(0));
+        EventWaitHandleExtension.Close(handle);
+        Assert.Throws<ObjectDisposedException>(() => handle.WaitOne(0));
+
+        string name = "CvStubTest" + Guid.NewGuid().ToString("N");
+        using (Mutex first = CvMutex.Create(true, name, out bool firstIsNew, true))
+        using (Mutex second = CvMutex.Create(false, name, out bool secondIsNew, true))
+        {
+            Assert.True(firstIsNew);
+            Assert.False(secondIsNew);
+            first.ReleaseMutex();
+        }
+    }
+
+    private static string Convert(CvStub::System.Converter<int, string> converter, CacheItemRemovedCallback callback)
+    {
+        callback("key", 7, CacheItemRemovedReason.Expired);
+        return converter(7);
+    }
+
+    [Fact]
+    public void DelegateTypesServeInSignatures()
+    {
+        CacheItemRemovedReason seen = CacheItemRemovedReason.Removed;
+        Assert.Equal("7", Convert(i => i.ToString(), (key, value, reason) => seen = reason));
+        Assert.Equal(CacheItemRemovedReason.Expired, seen);
+    }
+}
