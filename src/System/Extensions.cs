@@ -83,12 +83,11 @@ namespace System.Xml
         }
 
         /// <summary>
-        /// Throws ArgumentOutOfRangeException for an index outside 0..Count-1, unlike the framework
-        /// list, which returns null there.
+        /// Returns null for an index outside 0..Count-1, as the framework list does.
         /// </summary>
         public override XmlNode Item(int index)
         {
-            return this.internalNodeList[index];
+            return index >= 0 && index < this.internalNodeList.Count ? this.internalNodeList[index] : null;
         }
 
         public override System.Collections.IEnumerator GetEnumerator()
@@ -120,8 +119,6 @@ namespace System.Xml
             NewXmlNodeList freshList = new NewXmlNodeList();
 
             XmlNode node = null;
-            // A leading '/' yields an empty first token, whose node name matches no element, so
-            // absolute paths find nothing here.
             List<XPathNode> xPathList = ParseXPath(xPath);
             if (xPathList.Count == 1) // This is the case where we just have to fetch all nodes from the root.
             {
@@ -133,10 +130,9 @@ namespace System.Xml
                 // On a document the first segment is searched at any depth by tag name, not only
                 // at the root.
                 node = GetSingleNode(xDoc, xPathList[0]);
-                for (var index = 1; index < xPathList.Count - 1; index++)
+                for (var index = 1; node != null && index < xPathList.Count - 1; index++)
                 {
                     node = GetSingleNode(node, xPathList[index]);
-                    if (node == null) break;
                 }
 
                 // A broken chain leaves the list empty rather than null.
@@ -163,10 +159,9 @@ namespace System.Xml
             else
             {
                 node = GetSingleNode(xNode, xPathList[0]);
-                for (var index = 1; index < xPathList.Count - 1; index++)
+                for (var index = 1; node != null && index < xPathList.Count - 1; index++)
                 {
                     node = GetSingleNode(node, xPathList[index]);
-                    if (node == null) break;
                 }
 
                 if (node != null)
@@ -184,10 +179,9 @@ namespace System.Xml
             List<XPathNode> xPathList = ParseXPath(xPath);
 
             node = GetSingleNode(xDoc, xPathList[0]);
-            for (var index = 1; index < xPathList.Count; index++)
+            for (var index = 1; node != null && index < xPathList.Count; index++)
             {
                 node = GetSingleNode(node, xPathList[index]);
-                if (node == null) break;
             }
 
             return node;
@@ -316,10 +310,6 @@ namespace System.Xml
             return foundNodes;
         }
 
-        /// <summary>
-        /// With an attribute name set, only the attribute is checked, not the element name, so a
-        /// child of any name carrying the attribute matches.
-        /// </summary>
         private static bool MatchNode(XmlNode node1, XPathNode xPathNode)
         {
             bool matched = false;
@@ -332,7 +322,7 @@ namespace System.Xml
             }
 
             // else Check if the Node name, Attribute Name and Attribute Value match or not.
-            else if (node1.Attributes != null && node1.Attributes[xPathNode.AttrName] != null)
+            else if (node1.Name == xPathNode.NodeName && node1.Attributes != null && node1.Attributes[xPathNode.AttrName] != null)
             {
                 if (node1.Attributes[xPathNode.AttrName].Value != null)
                 {
@@ -355,8 +345,8 @@ namespace System.Xml
             List<XPathNode> nodes = new List<XPathNode>();
 
             // A path without '/' gives one token, so SelectNodes then takes the single-segment
-            // branch.
-            string[] tokens = xPath.Split('/');
+            // branch. A leading '/' is dropped, so an absolute path finds what the relative one does.
+            string[] tokens = xPath.TrimStart('/').Split('/');
 
             XPathNode node = null;
             // Loop thru the tokens and convert them into XPathNode objects
@@ -368,8 +358,8 @@ namespace System.Xml
                 bool addToNodeList = true;
 
                 // Only the first bracket is read, so "item[@id='3']" gives name item, attr id,
-                // value 3; a value containing '=' or ']' is cut, and a bracket without '=' throws
-                // IndexOutOfRangeException.
+                // value 3; a value containing '=' or ']' is cut, and a bracket without '=' matches
+                // any value of the attribute.
                 if (t.Contains("["))
                 {
                     // Node with Atrribute Value
@@ -379,14 +369,14 @@ namespace System.Xml
 
                     var at = attrTuple.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
                     attrName = at[0].TrimStart(new char[] { '@' });
-                    attrValue = at[1].Trim(new char[] { '\'' });
+                    attrValue = at.Length > 1 ? at[1].Trim(new char[] { '\'' }) : null;
                 }
                 else if (t.StartsWith("@"))
                 {
                     // Node with attribute
                     var currNode = nodes[nodes.Count - 1];
                     // Replacing AttrName also means the previous segment is now matched by that
-                    // attribute instead of by its name.
+                    // attribute as well as by its name.
                     currNode.AttrName = t.TrimStart(new char[] { '@' });
                     currNode.FetchAttribute = true;
                     addToNodeList = false;
