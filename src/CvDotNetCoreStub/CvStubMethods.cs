@@ -12,9 +12,7 @@ namespace CvDotNetCoreStub
     {
         public static bool IsDefined(MemberInfo element, Type attributeType)
         {
-            // Always true, whatever the element or attribute; GetCustomAttribute may still return
-            // null.
-            return true;
+            return Attribute.IsDefined(element, attributeType);
         }
         public static Attribute GetCustomAttribute(MemberInfo element, Type attributeType)
         {
@@ -90,11 +88,11 @@ namespace CvDotNetCoreStub
     {
         public static StreamReader Create(string path, Encoding encoding)
         {
-            return new StreamReader(File.Open(path, FileMode.Open), encoding);
+            return new StreamReader(File.OpenRead(path), encoding);
         }
         public static StreamReader Create(string path)
         {
-            return new StreamReader(File.Open(path, FileMode.Open));
+            return new StreamReader(File.OpenRead(path));
         }
     }
     public class CvStreamWriter
@@ -110,7 +108,7 @@ namespace CvDotNetCoreStub
     {
         public override void Close()
         {
-            base.Dispose(true);
+            Dispose(true);
         }
     }
 
@@ -147,19 +145,14 @@ namespace CvDotNetCoreStub
 
     public static class CvThreadPool
     {
-        /// <summary>
-        /// A no-op that reports failure; the pool limits stay unchanged.
-        /// </summary>
         public static bool SetMaxThreads(int workerThreads, int completionPortThreads)
         {
-            return false;
+            return ThreadPool.SetMaxThreads(workerThreads, completionPortThreads);
         }
 
         public static void GetMaxThreads(out int workerThreads, out int completionPortThreads)
         {
-            // Zero here means unknown, not a real limit.
-            workerThreads = 0;
-            completionPortThreads = 0;
+            ThreadPool.GetMaxThreads(out workerThreads, out completionPortThreads);
         }
     }
 

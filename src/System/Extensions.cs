@@ -32,12 +32,9 @@ namespace System
 
     public static class StringExtension
     {
-        /// <summary>
-        /// The culture argument is ignored; the result uses the current culture's casing rules.
-        /// </summary>
         public static string ToUpper(this String str, CultureInfo culture)
         {
-            return str.ToUpper();
+            return str.ToUpper(culture);
         }
     }
 
@@ -53,12 +50,9 @@ namespace System
             return type.GetTypeInfo().IsPrimitive;
         }
 
-        /// <summary>
-        /// Always returns null, so callers must handle a missing assembly.
-        /// </summary>
         public static Assembly GetAssembly(this Type type)
         {
-            return null;
+            return type.GetTypeInfo().Assembly;
         }
     }
 
@@ -432,13 +426,11 @@ namespace System.Threading
     {
         public static void SetCurrentCulture(this Thread thread, CultureInfo info)
         {
+            thread.CurrentCulture = info;
         }
-        /// <summary>
-        /// Always throws; the message text does not name this method.
-        /// </summary>
         public static CultureInfo GetCurrentCulture(this Thread thread)
         {
-            throw new NotImplementedException("SelectNodes");
+            return thread.CurrentCulture;
         }
     }
 
@@ -628,7 +620,7 @@ namespace System.ComponentModel
     {
         public static bool IsValid(this TypeConverter converter, object value)
         {
-            return true;
+            return converter.IsValid(value);
         }
     }
 

@@ -1,6 +1,7 @@
 extern alias CvStub;
 
 using System;
+using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Threading;
@@ -34,6 +35,27 @@ public class FrameworkStubTests
         }
     }
 
+    [Description("marked")]
+    private class Marked
+    {
+    }
+
+    [Fact]
+    public void AttributesAndTypes()
+    {
+        Assert.True(CvAttribute.IsDefined(typeof(Marked), typeof(DescriptionAttribute)));
+        Assert.False(CvAttribute.IsDefined(typeof(FrameworkStubTests), typeof(DescriptionAttribute)));
+        Assert.Equal("marked", ((DescriptionAttribute)CvAttribute.GetCustomAttribute(typeof(Marked), typeof(DescriptionAttribute))).Description);
+        Assert.True(TypeExtension.IsEnum(typeof(DayOfWeek)));
+        Assert.False(TypeExtension.IsEnum(typeof(int)));
+        Assert.True(TypeExtension.IsPrimitive(typeof(int)));
+        Assert.Same(typeof(string).Assembly, TypeExtension.GetAssembly(typeof(string)));
+        TypeConverter converter = TypeDescriptor.GetConverter(typeof(int));
+        Assert.True(TypeConverterExtension.IsValid(converter, "42"));
+        Assert.False(TypeConverterExtension.IsValid(converter, "abc"));
+        Assert.Same(typeof(CvAttribute).Assembly, CvAssembly.Load("CvDotNetCoreStub"));
+    }
+
     [Fact]
     public void TextCultureAndTime()
     {
@@ -53,6 +75,24 @@ public class FrameworkStubTests
         TimeZoneInfo plusNine = TimeZoneInfo.CreateCustomTimeZone("plus9", TimeSpan.FromHours(9), "plus9", "plus9");
         Assert.Equal(new DateTime(2024, 1, 1, 9, 0, 0),
             CvTimeZoneInfo.ConvertTimeFromUtc(new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc), plusNine));
+    }
+
+    [Fact]
+    public void ToUpperUsesTheCultureAndTheThreadCultureIsSetAndRead()
+    {
+        var turkish = new CultureInfo("tr-TR");
+        Assert.Equal("\u0130Y", StringExtension.ToUpper("iy", turkish));
+        CultureInfo saved = CultureInfo.CurrentCulture;
+        try
+        {
+            ThreadExtension.SetCurrentCulture(Thread.CurrentThread, turkish);
+            Assert.Same(turkish, ThreadExtension.GetCurrentCulture(Thread.CurrentThread));
+            Assert.Same(turkish, CultureInfo.CurrentCulture);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = saved;
+        }
     }
 
     [Fact]
@@ -82,6 +122,67 @@ public class FrameworkStubTests
         finally
         {
             File.Delete(file);
+        }
+    }
+
+    [Fact]
+    public void TwoReadersShareAFile()
+    {
+        string file = Path.GetTempFileName();
+        try
+        {
+            File.WriteAllText(file, "shared");
+            using (StreamReader first = CvStreamReader.Create(file))
+            using (StreamReader second = CvStreamReader.Create(file, System.Text.Encoding.UTF8))
+            {
+                Assert.Equal("shared", first.ReadToEnd());
+                Assert.Equal("shared", second.ReadToEnd());
+            }
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+    }
+
+    private class ProbeStream : CvStubStream
+    {
+        public bool Disposed;
+        protected override void Dispose(bool disposing) => Disposed = disposing;
+        public override bool CanRead => false;
+        public override bool CanSeek => false;
+        public override bool CanWrite => false;
+        public override long Length => 0;
+        public override long Position { get; set; }
+        public override void Flush() { }
+        public override int Read(byte[] buffer, int offset, int count) => 0;
+        public override long Seek(long offset, SeekOrigin origin) => 0;
+        public override void SetLength(long value) { }
+        public override void Write(byte[] buffer, int offset, int count) { }
+    }
+
+    [Fact]
+    public void StubStreamCloseDisposesTheStream()
+    {
+        var stream = new ProbeStream();
+        stream.Close();
+        Assert.True(stream.Disposed);
+    }
+
+    [Fact]
+    public void ThreadPoolLimitsAreSetAndRead()
+    {
+        CvThreadPool.GetMaxThreads(out int workers, out int ports);
+        try
+        {
+            Assert.True(CvThreadPool.SetMaxThreads(workers - 1, ports));
+            CvThreadPool.GetMaxThreads(out int newWorkers, out int newPorts);
+            Assert.Equal(workers - 1, newWorkers);
+            Assert.Equal(ports, newPorts);
+        }
+        finally
+        {
+            CvThreadPool.SetMaxThreads(workers, ports);
         }
     }
 
