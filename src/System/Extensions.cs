@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -455,6 +456,7 @@ namespace System.Net
 
         public static void SetContentLength(this HttpWebRequest req, int length)
         {
+            req.ContentLength = length;
         }
 
         public static void SetTimeOut(this HttpWebRequest req, int timeout)
@@ -487,11 +489,9 @@ namespace System.Net
                     if (subKey != null)
                     {
                         string val = subKey.GetValue(QueryTimeoutInMs, null);
-                        if (!string.IsNullOrWhiteSpace(val))
+                        if (int.TryParse(val, out int parsed))
                         {
-                            // On a parse failure TryParse sets timeoutMs to 0, so the next call
-                            // reads the settings again and the wait is zero.
-                            int.TryParse(val, out timeoutMs);
+                            timeoutMs = parsed;
                         }
                     }
                 }
@@ -517,8 +517,7 @@ namespace System.Net
     }
 
     /// <summary>
-    /// Only the members used elsewhere are present; most of them throw NotImplementedException when
-    /// called.
+    /// Only the members used elsewhere are present; each request is made by GetWebRequest.
     /// </summary>
     public class WebClient: IDisposable
     {
@@ -529,16 +528,16 @@ namespace System.Net
         public WebHeaderCollection Headers
         {
             get;set;
-        }
+        } = new WebHeaderCollection();
 
         public void Dispose()
         {
-            throw new NotImplementedException();
+            // Each request is closed when it is done; nothing is held between calls.
         }
 
         public string DownloadString(string address)
         {
-            throw new NotImplementedException();
+            return (Encoding ?? System.Text.Encoding.UTF8).GetString(UploadData(address, "GET", null));
         }
 
         /// <summary>
@@ -551,12 +550,30 @@ namespace System.Net
 
         public byte[] UploadValues(string address, string method, Collections.Specialized.NameValueCollection data)
         {
-            throw new NotImplementedException();
+            string form = string.Join("&", data.AllKeys.Select(name => WebUtility.UrlEncode(name) + "=" + WebUtility.UrlEncode(data[name])));
+            Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+            return UploadData(address, method, System.Text.Encoding.ASCII.GetBytes(form));
         }
 
+        /// <summary>
+        /// Sends Headers and the data, when there is any, with the given method, and returns the
+        /// response body.
+        /// </summary>
         public byte[] UploadData(string address, string method, byte[] data)
         {
-            throw new NotImplementedException();
+            WebRequest request = GetWebRequest(new Uri(address));
+            request.Method = method;
+            foreach (string name in Headers)
+                request.Headers[name] = Headers[name];
+            if (data != null)
+                using (Stream stream = request.GetRequestStream())
+                    stream.Write(data, 0, data.Length);
+            using (WebResponse response = request.GetResponse())
+            using (MemoryStream body = new MemoryStream())
+            {
+                response.GetResponseStream().CopyTo(body);
+                return body.ToArray();
+            }
         }
     }
 
@@ -564,7 +581,8 @@ namespace System.Net
     {
         public static void Add(this WebHeaderCollection header, Collections.Specialized.NameValueCollection c)
         {
-            throw new NotImplementedException();
+            foreach (string name in c)
+                header.Add(name, c[name]);
         }
     }
 
@@ -574,7 +592,7 @@ namespace System.Net
     {
         public static void SetTimeOut(this WebRequest req, int timeout)
         {
-            throw new NotImplementedException();
+            req.Timeout = timeout;
         }
     }
 
