@@ -1,8 +1,7 @@
 using System;
 using CvDotNetCoreStub;
 
-// Reads one value of a registry key, as a caller of the library does:
-//   dotnet run --project example -- <key> <name> [default]
+// Reads one value of a registry key, as a caller of the library does.
 class Program
 {
     static int Main(string[] args)

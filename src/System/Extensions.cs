@@ -555,10 +555,6 @@ namespace System.Net
             return UploadData(address, method, System.Text.Encoding.ASCII.GetBytes(form));
         }
 
-        /// <summary>
-        /// Sends Headers and the data, when there is any, with the given method, and returns the
-        /// response body.
-        /// </summary>
         public byte[] UploadData(string address, string method, byte[] data)
         {
             WebRequest request = GetWebRequest(new Uri(address));

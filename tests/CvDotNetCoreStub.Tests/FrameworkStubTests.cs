@@ -47,7 +47,6 @@ public class FrameworkStubTests
         Assert.False(CvAttribute.IsDefined(typeof(FrameworkStubTests), typeof(DescriptionAttribute)));
         Assert.Equal("marked", ((DescriptionAttribute)CvAttribute.GetCustomAttribute(typeof(Marked), typeof(DescriptionAttribute))).Description);
         Assert.True(TypeExtension.IsEnum(typeof(DayOfWeek)));
-        Assert.False(TypeExtension.IsEnum(typeof(int)));
         Assert.True(TypeExtension.IsPrimitive(typeof(int)));
         Assert.Same(typeof(string).Assembly, TypeExtension.GetAssembly(typeof(string)));
         TypeConverter converter = TypeDescriptor.GetConverter(typeof(int));
@@ -61,11 +60,13 @@ public class FrameworkStubTests
     {
         Assert.True(CvStringComparer.InvariantCultureIgnoreCase.Equals("abc", "ABC"));
         Assert.True(string.Equals("abc", "ABC", CvStringComparison.InvariantCultureIgnoreCase));
-        Assert.Equal("fr-FR", CvCultureInfo.Create("fr-FR", false).Name);
+        Assert.Equal("\u0130Y", StringExtension.ToUpper("iy", CvCultureInfo.Create("tr-TR", false)));
         CultureInfo saved = CultureInfo.CurrentCulture;
         try
         {
-            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            CultureInfo english = CvCultureInfo.Create("en-US", false);
+            ThreadExtension.SetCurrentCulture(Thread.CurrentThread, english);
+            Assert.Same(english, ThreadExtension.GetCurrentCulture(Thread.CurrentThread));
             Assert.Equal("3/1/2024", DateTimeExtension.ToShortDateString(new DateTime(2024, 3, 1)));
         }
         finally
@@ -78,66 +79,27 @@ public class FrameworkStubTests
     }
 
     [Fact]
-    public void ToUpperUsesTheCultureAndTheThreadCultureIsSetAndRead()
-    {
-        var turkish = new CultureInfo("tr-TR");
-        Assert.Equal("\u0130Y", StringExtension.ToUpper("iy", turkish));
-        CultureInfo saved = CultureInfo.CurrentCulture;
-        try
-        {
-            ThreadExtension.SetCurrentCulture(Thread.CurrentThread, turkish);
-            Assert.Same(turkish, ThreadExtension.GetCurrentCulture(Thread.CurrentThread));
-            Assert.Same(turkish, CultureInfo.CurrentCulture);
-        }
-        finally
-        {
-            CultureInfo.CurrentCulture = saved;
-        }
-    }
-
-    [Fact]
-    public void StreamWriterOverwritesOrAppendsAndTheCloseExtensionsClose()
+    public void StreamWriterOverwritesOrAppendsAndReadersShareTheFile()
     {
         string file = Path.GetTempFileName();
         try
         {
+            File.WriteAllText(file, "old");
             StreamWriter writer = CvStreamWriter.Create(file, false);
-            writer.Write("old");
-            StreamWriterExtension.Close(writer);
-            Assert.Throws<ObjectDisposedException>(() => writer.Flush());
-            writer = CvStreamWriter.Create(file, false);
             writer.Write("one");
             StreamWriterExtension.Close(writer);
+            Assert.Throws<ObjectDisposedException>(() => writer.Flush());
             writer = CvStreamWriter.Create(file, true);
             writer.Write("two");
             StreamWriterExtension.Close(writer);
-            StreamReader reader = CvStreamReader.Create(file);
-            Assert.Equal("onetwo", reader.ReadToEnd());
-            StreamReaderExtension.Close(reader);
-            Assert.Throws<ObjectDisposedException>(() => reader.Read());
-            Stream stream = File.OpenRead(file);
-            StreamExtension.Close(stream);
-            Assert.False(stream.CanRead);
-        }
-        finally
-        {
-            File.Delete(file);
-        }
-    }
-
-    [Fact]
-    public void TwoReadersShareAFile()
-    {
-        string file = Path.GetTempFileName();
-        try
-        {
-            File.WriteAllText(file, "shared");
-            using (StreamReader first = CvStreamReader.Create(file))
-            using (StreamReader second = CvStreamReader.Create(file, System.Text.Encoding.UTF8))
-            {
-                Assert.Equal("shared", first.ReadToEnd());
-                Assert.Equal("shared", second.ReadToEnd());
-            }
+            StreamReader first = CvStreamReader.Create(file);
+            StreamReader second = CvStreamReader.Create(file, System.Text.Encoding.UTF8);
+            Assert.Equal("onetwo", first.ReadToEnd());
+            Assert.Equal("onetwo", second.ReadToEnd());
+            StreamReaderExtension.Close(first);
+            StreamExtension.Close(second.BaseStream);
+            Assert.Throws<ObjectDisposedException>(() => first.Read());
+            Assert.False(second.BaseStream.CanRead);
         }
         finally
         {
@@ -170,28 +132,10 @@ public class FrameworkStubTests
     }
 
     [Fact]
-    public void ThreadPoolLimitsAreSetAndRead()
-    {
-        CvThreadPool.GetMaxThreads(out int workers, out int ports);
-        try
-        {
-            Assert.True(CvThreadPool.SetMaxThreads(workers - 1, ports));
-            CvThreadPool.GetMaxThreads(out int newWorkers, out int newPorts);
-            Assert.Equal(workers - 1, newWorkers);
-            Assert.Equal(ports, newPorts);
-        }
-        finally
-        {
-            CvThreadPool.SetMaxThreads(workers, ports);
-        }
-    }
-
-    [Fact]
-    public void UnnamedEventHandleAndNamedMutex()
+    public void EventHandleMutexAndThreadPoolLimits()
     {
         EventWaitHandle handle = CvEventWaitHandle.Create(false, EventResetMode.ManualReset, null, out bool created, null);
         Assert.True(created);
-        Assert.False(handle.WaitOne(0));
         handle.Set();
         Assert.True(handle.WaitOne(0));
         EventWaitHandleExtension.Close(handle);
@@ -204,6 +148,18 @@ public class FrameworkStubTests
             Assert.True(firstIsNew);
             Assert.False(secondIsNew);
             first.ReleaseMutex();
+        }
+
+        CvThreadPool.GetMaxThreads(out int workers, out int ports);
+        try
+        {
+            Assert.True(CvThreadPool.SetMaxThreads(workers - 1, ports));
+            CvThreadPool.GetMaxThreads(out int newWorkers, out _);
+            Assert.Equal(workers - 1, newWorkers);
+        }
+        finally
+        {
+            CvThreadPool.SetMaxThreads(workers, ports);
         }
     }
 

@@ -16,9 +16,7 @@ public class HttpTests : IDisposable
     private readonly HttpListener listener = new HttpListener();
     private readonly string url;
 
-    /// <summary>
-    /// Answers each request with "method X-Test Content-Type body".
-    /// </summary>
+    // Answers each request with "method X-Test Content-Type body".
     public HttpTests()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -51,9 +49,7 @@ public class HttpTests : IDisposable
         try
         {
             byte[] body = Encoding.UTF8.GetBytes("payload");
-#pragma warning disable SYSLIB0014
             var request = (HttpWebRequest)WebRequest.Create(url);
-#pragma warning restore SYSLIB0014
             request.Method = "POST";
             request.Headers.Add("X-Test", "h1");
             HttpWebRequestExtension.SetContentLength(request, body.Length);

@@ -8,9 +8,7 @@ using Xunit;
 [Collection("Machine files")]
 public class MachineFilesTests
 {
-    /// <summary>
-    /// Writes dir/.properties and returns the topmost folder it created, for the caller to delete.
-    /// </summary>
+    // Writes dir/.properties; returns the topmost folder it created, for the caller to delete.
     internal static string WriteKey(string dir, string text)
     {
         string top = dir;
@@ -22,38 +20,25 @@ public class MachineFilesTests
     }
 
     [Fact]
-    public void OpenKeyReadsAKeyFileAndGivesNullForAMissingKey()
+    public void OpenKeyReadsAKeyFileUnderPelveVelRegistryOrEtcAndGivesNullForAMissingKey()
     {
         string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "PelveVelRegistry");
-        string top = WriteKey(Path.Combine(root, "Galaxy", "Demo"), "Name value1\n");
+        string name = "CvStubTest" + Guid.NewGuid().ToString("N");
+        string[] tops = { WriteKey(root + "/Demo", "Name value1\n"), WriteKey($"/etc/PelveVelRegistry/{name}/Sub", "Name etc\n") };
         try
         {
-            using (CvRegistryKey key = CvRegistry.OpenKey(Path.Combine(root, "Galaxy", "Demo")))
+            using (CvRegistryKey key = CvRegistry.OpenKey(root + "/Demo"))
             {
                 Assert.Equal("value1", key.GetValue("name"));
                 Assert.Null(key.GetValue("Other"));
                 Assert.Equal("default", key.GetValue("Other", "default"));
             }
-            Assert.Null(CvRegistry.OpenKey(Path.Combine(root, "Galaxy", "Missing")));
-        }
-        finally
-        {
-            Directory.Delete(top, true);
-        }
-    }
-
-    [Fact]
-    public void ARelativeKeyIsReadUnderEtc()
-    {
-        string name = "CvStubTest" + Guid.NewGuid().ToString("N");
-        string top = WriteKey($"/etc/PelveVelRegistry/{name}/Sub", "Name etc\n");
-        try
-        {
             Assert.Equal("etc", CvRegistry.OpenKey(name + "\\Sub").GetValue("Name"));
+            Assert.Null(CvRegistry.OpenKey(root + "/Missing"));
         }
         finally
         {
-            Directory.Delete(top, true);
+            Array.ForEach(tops, top => Directory.Delete(top, true));
         }
     }
 

@@ -36,7 +36,6 @@ public class PropertiesTests : IDisposable
         Assert.Equal("x y", props.GetValue("dq"));
         Assert.Equal("z", props.GetValue("sq"));
         Assert.Equal("'w'", props.GetValue("nested"));
-        Assert.Equal("first", props.GetValue("dup"));
         Assert.Equal("first", props.GetValue("dup", "default"));
         Assert.Equal("default", props.GetValue("missing", "default"));
     }

@@ -46,13 +46,16 @@ public class XmlTests
     }
 
     [Fact]
-    public void ABrokenChainFindsNothing()
+    public void ABrokenChainOrAnIndexOutsideTheListFindsNothing()
     {
         XmlDocument doc = Load();
         XmlNode cfg = doc.DocumentElement.FirstChild;
         Assert.Equal(0, XmlNodeExtension.SelectNodes(doc, "nothing/cfg/item").Count);
         Assert.Equal(0, XmlNodeExtension.SelectNodes(cfg, "nothing/cfg/item").Count);
         Assert.Null(XmlNodeExtension.SelectSingleNode(doc, "nothing/cfg"));
+        XmlNodeList items = XmlNodeExtension.SelectNodes(doc, "cfg/item");
+        Assert.Null(items[2]);
+        Assert.Null(items[-1]);
     }
 
     [Fact]
@@ -60,18 +63,8 @@ public class XmlTests
     {
         XmlDocument doc = Load();
         XmlNode cfg = doc.DocumentElement.FirstChild;
-        XmlNodeList onDoc = XmlNodeExtension.SelectNodes(doc, "cfg/item[@id='1']");
-        XmlNodeList onNode = XmlNodeExtension.SelectNodes(cfg, "item[@id='1']");
-        Assert.Equal("a", ((XmlNode)Assert.Single(onDoc)).InnerText);
-        Assert.Equal("a", ((XmlNode)Assert.Single(onNode)).InnerText);
+        Assert.Equal("a", ((XmlNode)Assert.Single(XmlNodeExtension.SelectNodes(doc, "cfg/item[@id='1']"))).InnerText);
+        Assert.Equal("a", ((XmlNode)Assert.Single(XmlNodeExtension.SelectNodes(cfg, "item[@id='1']"))).InnerText);
         Assert.Equal(2, XmlNodeExtension.SelectNodes(cfg, "item[@id]").Count);
-    }
-
-    [Fact]
-    public void AnIndexOutsideTheListGivesNull()
-    {
-        XmlNodeList items = XmlNodeExtension.SelectNodes(Load(), "cfg/item");
-        Assert.Null(items[2]);
-        Assert.Null(items[-1]);
     }
 }
