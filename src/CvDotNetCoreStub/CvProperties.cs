@@ -122,20 +122,21 @@ namespace CvDotNetCoreStub
         }
 
         /// <summary>
-        /// Builds a new dictionary and then fills it, so readers without the lock can see it empty
-        /// or half loaded.
+        /// Fills a new dictionary and then puts it in place, so readers without the lock see the
+        /// old or the new contents.
         /// </summary>
         public void reload(string filename)
         {
             this.filename = filename;
-            list = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+            Dictionary<string, string> fresh = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
             if (File.Exists(filename))
-                loadFromFile(filename);
+                loadFromFile(filename, fresh);
             else
                 File.Create(filename).Dispose();
+            list = fresh;
         }
 
-        private void loadFromFile(string file)
+        private void loadFromFile(string file, Dictionary<string, string> target)
         {
             foreach (string line in File.ReadAllLines(file))
             {
@@ -147,9 +148,10 @@ namespace CvDotNetCoreStub
                     || (line.StartsWith(header)))
                     continue;
 
-                // A line without the separator gives -1, and Substring throws; nothing here
-                // catches that.
+                // A line without the separator holds no value and is skipped.
                 int excludedFieldIndex = line.IndexOf(separator);
+                if (excludedFieldIndex < 0)
+                    continue;
                 string propName = line.Substring(0, excludedFieldIndex).Trim();
                 // Inline comments: "a 1 ; x" yields value "1". The search for ';' comes first, so
                 // the value stops at whichever of ';' or '#' is tried first and found.
@@ -179,7 +181,7 @@ namespace CvDotNetCoreStub
                 try
                 {
                     // Duplicate keys throw here and are ignored, so the first occurrence wins.
-                    list.Add(propName, propValue);
+                    target.Add(propName, propValue);
                 }
                 catch
                 {

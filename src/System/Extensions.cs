@@ -219,7 +219,7 @@ namespace System.Xml
                         {
                             // Null if the matched element lacks that attribute, although MatchNode
                             // already requires it to be present.
-                            node = nd.Attributes[xPathNode.AttrName];
+                            node = nd.Attributes[xPathNode.FetchAttrName];
                             break;
                         }
 
@@ -252,7 +252,7 @@ namespace System.Xml
 
                     if (xPathNode.FetchAttribute)
                     {
-                        node = firstChildNode.Attributes[xPathNode.AttrName];
+                        node = firstChildNode.Attributes[xPathNode.FetchAttrName];
                         break;
                     }
 
@@ -281,7 +281,7 @@ namespace System.Xml
             {
                 if (MatchNode(nd, xPathNode))
                 {
-                    freshList.Add(nd);
+                    freshList.Add(xPathNode.FetchAttribute ? nd.Attributes[xPathNode.FetchAttrName] : nd);
                 }
             }
 
@@ -297,7 +297,7 @@ namespace System.Xml
             {
                 if (MatchNode(firstChildNode, xPathNode))
                 {
-                    foundNodes.Add(firstChildNode);
+                    foundNodes.Add(xPathNode.FetchAttribute ? firstChildNode.Attributes[xPathNode.FetchAttrName] : firstChildNode);
                 }
                 firstChildNode = firstChildNode.NextSibling;
             }
@@ -317,7 +317,8 @@ namespace System.Xml
             }
 
             // else Check if the Node name, Attribute Name and Attribute Value match or not.
-            else if (node1.Name == xPathNode.NodeName && node1.Attributes != null && node1.Attributes[xPathNode.AttrName] != null)
+            else if (node1.Name == xPathNode.NodeName && node1.Attributes != null && node1.Attributes[xPathNode.AttrName] != null
+                && (!xPathNode.FetchAttribute || node1.Attributes[xPathNode.FetchAttrName] != null))
             {
                 if (node1.Attributes[xPathNode.AttrName].Value != null)
                 {
@@ -366,13 +367,14 @@ namespace System.Xml
                     attrName = at[0].TrimStart(new char[] { '@' });
                     attrValue = at.Length > 1 ? at[1].Trim(new char[] { '\'' }) : null;
                 }
-                else if (t.StartsWith("@"))
+                else if (t.StartsWith("@") && nodes.Count > 0)
                 {
                     // Node with attribute
                     var currNode = nodes[nodes.Count - 1];
-                    // Replacing AttrName also means the previous segment is now matched by that
-                    // attribute as well as by its name.
-                    currNode.AttrName = t.TrimStart(new char[] { '@' });
+                    // A previous segment without a filter is now matched by that attribute as well
+                    // as by its name; a filter it has stays.
+                    currNode.FetchAttrName = t.TrimStart(new char[] { '@' });
+                    currNode.AttrName = currNode.AttrName ?? currNode.FetchAttrName;
                     currNode.FetchAttribute = true;
                     addToNodeList = false;
                 }
@@ -397,6 +399,8 @@ namespace System.Xml
             public string AttrValue { get; set; }
 
             public bool FetchAttribute { get; set; }
+
+            public string FetchAttrName { get; set; }
 
             public XPathNode(string name, string attrName, string attrVal, bool fetchAttr = false)
             {
@@ -496,7 +500,7 @@ namespace System.Net
                     }
                 }
             }
-            CancellationTokenSource cts = new CancellationTokenSource();
+            using CancellationTokenSource cts = new CancellationTokenSource();
             cts.CancelAfter(TimeSpan.FromMilliseconds(timeoutMs));
             Task<WebResponse> result = req.GetResponseAsync();
             // Once the timeout expires the wait throws OperationCanceledException, while the

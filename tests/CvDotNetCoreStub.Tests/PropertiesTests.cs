@@ -25,12 +25,13 @@ public class PropertiesTests : IDisposable
     public void LoadSkipsCommentsCutsInlineCommentsStripsQuotesAndKeepsTheFirstKey()
     {
         File.WriteAllText(file, ";semi 1\n#hash 1\n'quote 1\n.cv.filler 1\nsemi 1 ; note\nhash 2 # note\n"
-            + "dq \"x y\"\nsq 'z'\nnested \"'w'\"\nDup first\ndup second\n");
+            + "dq \"x y\"\nsq 'z'\nnested \"'w'\"\nDup first\ndup second\nbare\n");
         var props = new CvProperties(file);
         Assert.Null(props.GetValue(";semi"));
         Assert.Null(props.GetValue("#hash"));
         Assert.Null(props.GetValue("'quote"));
         Assert.Null(props.GetValue(".cv.filler"));
+        Assert.Null(props.GetValue("bare"));
         Assert.Equal("1", props.GetValue("SEMI"));
         Assert.Equal("2", props.GetValue("hash"));
         Assert.Equal("x y", props.GetValue("dq"));

@@ -14,7 +14,7 @@ public class XmlTests
         Assert.Equal("1", reader.GetAttribute("b"));
     }
 
-    private const string Config = "<root><cfg><item id='1'>a</item><other id='1'>b</other><item id='2'>c</item></cfg></root>";
+    private const string Config = "<root><cfg><item id='1' n='2'>a</item><other id='1'>b</other><item id='2' n='3'>c</item></cfg></root>";
 
     private static XmlDocument Load()
     {
@@ -53,6 +53,7 @@ public class XmlTests
         Assert.Equal(0, XmlNodeExtension.SelectNodes(doc, "nothing/cfg/item").Count);
         Assert.Equal(0, XmlNodeExtension.SelectNodes(cfg, "nothing/cfg/item").Count);
         Assert.Null(XmlNodeExtension.SelectSingleNode(doc, "nothing/cfg"));
+        Assert.Null(XmlNodeExtension.SelectSingleNode(cfg, "@id"));
         XmlNodeList items = XmlNodeExtension.SelectNodes(doc, "cfg/item");
         Assert.Null(items[2]);
         Assert.Null(items[-1]);
@@ -66,5 +67,6 @@ public class XmlTests
         Assert.Equal("a", ((XmlNode)Assert.Single(XmlNodeExtension.SelectNodes(doc, "cfg/item[@id='1']"))).InnerText);
         Assert.Equal("a", ((XmlNode)Assert.Single(XmlNodeExtension.SelectNodes(cfg, "item[@id='1']"))).InnerText);
         Assert.Equal(2, XmlNodeExtension.SelectNodes(cfg, "item[@id]").Count);
+        Assert.Equal("3", XmlNodeExtension.SelectSingleNode(cfg, "item[@id='2']/@n").Value);
     }
 }
