@@ -12,7 +12,7 @@ namespace CvDotNetCoreStub
         /// Text that separates key and value on each line, a space by default.
         /// </summary>
         private string separator;
-        private Dictionary<string, string> list;
+        private Dictionary<string, string> properties;
         private string filename;
         private DateTime _lastRefreshTime;
         /// <summary>
@@ -51,11 +51,11 @@ namespace CvDotNetCoreStub
         {
             reload();
             // Keys match without regard to case; see the comparer set in reload.
-            if (!list.ContainsKey(field))
+            if (!properties.ContainsKey(field))
             {
                 return null;
             }
-            return list[field];
+            return properties[field];
         }
 
         /// <summary>
@@ -63,14 +63,14 @@ namespace CvDotNetCoreStub
         /// </summary>
         public void SetValue(string field, string value)
         {
-            if (!list.ContainsKey(field))
+            if (!properties.ContainsKey(field))
             {
                 // A null value throws NullReferenceException.
-                list.Add(field, value.ToString());
+                properties.Add(field, value.ToString());
             }
             else
             {
-                list[field] = value.ToString();
+                properties[field] = value.ToString();
             }
         }
 
@@ -94,9 +94,9 @@ namespace CvDotNetCoreStub
             // writing.
             StreamWriter file = new StreamWriter(new FileStream(filename, FileMode.Create, FileAccess.Write));
 
-            foreach (string prop in list.Keys.ToArray())
-                if (!string.IsNullOrWhiteSpace(list[prop]))
-                    file.WriteLine(prop + separator + list[prop]);
+            foreach (string prop in properties.Keys.ToArray())
+                if (!string.IsNullOrWhiteSpace(properties[prop]))
+                    file.WriteLine(prop + separator + properties[prop]);
 
             file.Close();
             // The timed check usually skips this reload, because the interval has not passed.
@@ -133,7 +133,7 @@ namespace CvDotNetCoreStub
                 loadFromFile(filename, fresh);
             else
                 File.Create(filename).Dispose();
-            list = fresh;
+            properties = fresh;
         }
 
         private void loadFromFile(string file, Dictionary<string, string> target)
@@ -149,25 +149,25 @@ namespace CvDotNetCoreStub
                     continue;
 
                 // A line without the separator holds no value and is skipped.
-                int excludedFieldIndex = line.IndexOf(separator);
-                if (excludedFieldIndex < 0)
+                int separatorIndex = line.IndexOf(separator);
+                if (separatorIndex < 0)
                     continue;
-                string propName = line.Substring(0, excludedFieldIndex).Trim();
+                string propName = line.Substring(0, separatorIndex).Trim();
                 // Inline comments: "a 1 ; x" yields value "1". The search for ';' comes first, so
                 // the value stops at whichever of ';' or '#' is tried first and found.
-                int sIdx = line.IndexOf(";", excludedFieldIndex + 1);
-                if (sIdx < 0)
+                int commentIndex = line.IndexOf(";", separatorIndex + 1);
+                if (commentIndex < 0)
                 {
-                    sIdx = line.IndexOf("#", excludedFieldIndex + 1);
+                    commentIndex = line.IndexOf("#", separatorIndex + 1);
                 }
                 string propValue;
-                if (sIdx < 0)
+                if (commentIndex < 0)
                 {
-                    propValue = line.Substring(excludedFieldIndex + 1).Trim();
+                    propValue = line.Substring(separatorIndex + 1).Trim();
                 }
                 else
                 {
-                    propValue = line.Substring(excludedFieldIndex + 1, sIdx - excludedFieldIndex - 1).Trim();
+                    propValue = line.Substring(separatorIndex + 1, commentIndex - separatorIndex - 1).Trim();
 
                 }
                 // One pair of matching quotes around the whole value is removed, so "\"x\""
