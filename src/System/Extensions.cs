@@ -242,26 +242,26 @@ namespace System.Xml
         private static XmlNode GetSingleNode(XmlNode xNode, XPathNode xPathNode)
         {
             XmlNode node = null;
-            XmlNode firstChildNode = xNode.FirstChild;
+            XmlNode childNode = xNode.FirstChild;
 
 
-            while (firstChildNode != null)
+            while (childNode != null)
             {
-                if (MatchNode(firstChildNode, xPathNode))
+                if (MatchNode(childNode, xPathNode))
                 {
 
                     if (xPathNode.FetchAttribute)
                     {
-                        node = firstChildNode.Attributes[xPathNode.FetchAttrName];
+                        node = childNode.Attributes[xPathNode.FetchAttrName];
                         break;
                     }
 
-                    node = firstChildNode;
+                    node = childNode;
                     break;
 
                 }
 
-                firstChildNode = firstChildNode.NextSibling;
+                childNode = childNode.NextSibling;
 
             }
 
@@ -292,40 +292,40 @@ namespace System.Xml
         private static NewXmlNodeList GetAllNodes(XmlNode xNode, XPathNode xPathNode)
         {
             NewXmlNodeList foundNodes = new NewXmlNodeList();
-            XmlNode firstChildNode = xNode.FirstChild;
-            while (firstChildNode != null)
+            XmlNode childNode = xNode.FirstChild;
+            while (childNode != null)
             {
-                if (MatchNode(firstChildNode, xPathNode))
+                if (MatchNode(childNode, xPathNode))
                 {
-                    foundNodes.Add(xPathNode.FetchAttribute ? firstChildNode.Attributes[xPathNode.FetchAttrName] : firstChildNode);
+                    foundNodes.Add(xPathNode.FetchAttribute ? childNode.Attributes[xPathNode.FetchAttrName] : childNode);
                 }
-                firstChildNode = firstChildNode.NextSibling;
+                childNode = childNode.NextSibling;
             }
 
             return foundNodes;
         }
 
-        private static bool MatchNode(XmlNode node1, XPathNode xPathNode)
+        private static bool MatchNode(XmlNode node, XPathNode xPathNode)
         {
             bool matched = false;
 
             // Plain segments compare Name, which includes any namespace prefix.
             if (xPathNode.AttrName == null)
             {
-                if (node1.Name == xPathNode.NodeName)
+                if (node.Name == xPathNode.NodeName)
                     matched = true;
             }
 
             // else Check if the Node name, Attribute Name and Attribute Value match or not.
-            else if (node1.Name == xPathNode.NodeName && node1.Attributes != null && node1.Attributes[xPathNode.AttrName] != null
-                && (!xPathNode.FetchAttribute || node1.Attributes[xPathNode.FetchAttrName] != null))
+            else if (node.Name == xPathNode.NodeName && node.Attributes != null && node.Attributes[xPathNode.AttrName] != null
+                && (!xPathNode.FetchAttribute || node.Attributes[xPathNode.FetchAttrName] != null))
             {
-                if (node1.Attributes[xPathNode.AttrName].Value != null)
+                if (node.Attributes[xPathNode.AttrName].Value != null)
                 {
                     // if we don't have Attribute Value to match but just the attribute name, we return the node itself
                     if (xPathNode.AttrValue != null)
                     {
-                        if (node1.Attributes[xPathNode.AttrName].Value == xPathNode.AttrValue)
+                        if (node.Attributes[xPathNode.AttrName].Value == xPathNode.AttrValue)
                             matched = true;
                     }
                     else
