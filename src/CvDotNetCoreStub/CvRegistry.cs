@@ -27,7 +27,7 @@ namespace CvDotNetCoreStub
                         throw new NotImplementedException("OSX is not supported yet");
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 key = null;
             }

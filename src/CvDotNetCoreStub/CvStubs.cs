@@ -44,7 +44,7 @@ namespace CvDotNetCoreStub
 
             public override string getFocus()
             {
-                return properties.GetValue("GALAXY_VM"); ;
+                return properties.GetValue("GALAXY_VM");
             }
         }
 

@@ -508,7 +508,7 @@ namespace System.Net
             result.Wait(cts.Token);
 
             // Error responses come back as an AggregateException that wraps the WebException.
-            return result.Result; ;
+            return result.Result;
         }
     }
 
@@ -610,11 +610,11 @@ namespace System.IO
 
     public static class StreamReaderExtension
     {
-        public static void Close(this StreamReader sw)
+        public static void Close(this StreamReader sr)
         {
-            if (sw != null)
+            if (sr != null)
             {
-                sw.Dispose();
+                sr.Dispose();
             }
         }
     }
